@@ -341,7 +341,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 		settings_panel.block.SetActive (false);
 	}
 
-	public void openAlertPanel(string str, UnityAction yesAction, UnityAction noAction, bool withRemove = true){
+	public void openAlertPanel(string str, UnityAction yesAction, UnityAction noAction = null, bool withRemove = true){
 		alert_panel.gameObject.SetActive (true);
 		alert_panel.init (str, yesAction, noAction, withRemove);
 	}

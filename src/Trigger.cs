@@ -1,5 +1,4 @@
 using UnityEngine;
-using GlobalVariables;
 using System;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Chat cell for video; filePath is never set in this class, so it stays empty.
+/// Chat cell for video; its play button plays the file saved in its data.
 /// </summary>
 public class VideoBox : TableViewCell
 {
@@ -22,13 +22,15 @@ public class VideoBox : TableViewCell
 
     public void initFromData(Json data)
     {
+        filePath = data["file_path"].str;
     }
 
-    public static Json buildData()
+    public static Json buildData(string filePath)
     {
         Json result = new Json();
-        // Only the type is saved, with no time or message index.
+        // Only the type and the file are saved, with no time or message index.
         result.AddField("type", "VideoBox");
+        result.AddField("file_path", filePath);
         
         return result;
     }
