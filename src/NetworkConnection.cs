@@ -8,7 +8,7 @@ using UnityEngine;
 
 public class NetworkConnection : Singleton<NetworkConnection> 
 {
-	string server_url = "http://quests.example/TextQuest/mainScript.php";
+	public string server_url = "http://quests.example/TextQuest/";
 	int numQuestsForLoad;
 	List<NetRequest> workedRequests = new List<NetRequest>();
 	List<string> downloadedFiles;
@@ -59,7 +59,7 @@ public class NetworkConnection : Singleton<NetworkConnection>
 		numQuestsForLoad = 0;
 		complitionHandler = completion;
 			
-		NetRequest myReq = new NetRequest(server_url,form);
+		NetRequest myReq = new NetRequest(server_url + "mainScript.php",form);
 		StartCoroutine(
 			WaitForRequest(
 				myReq,
@@ -103,7 +103,7 @@ public class NetworkConnection : Singleton<NetworkConnection>
 	}
 
 	public void getServerTime(Action<DateTime> completion){
-		NetRequest myReq = new NetRequest("http://quests.example/TextQuest/serverTime.php");
+		NetRequest myReq = new NetRequest(server_url + "serverTime.php");
 		StartCoroutine(
 			WaitForRequest(
 				myReq,
