@@ -6,6 +6,7 @@ using GoogleMobileAds.Api;
 
 public class AdManager : MonoBehaviour {
 	bool is_initialized = false;
+	BannerView bannerView;
 	float timer = 0;
 	float time = 3 * 60;
 	void Start () {
@@ -41,6 +42,9 @@ public class AdManager : MonoBehaviour {
 	}
 
 	public void hideBanner(){
+		if (bannerView != null) {
+			bannerView.Hide ();
+		}
 	}
 
 	public void showBaner(){
@@ -53,7 +57,7 @@ public class AdManager : MonoBehaviour {
 		
 #endif
 
-			BannerView bannerView = new BannerView(adUnitId, AdSize.SmartBanner, AdPosition.Top);
+			bannerView = new BannerView(adUnitId, AdSize.SmartBanner, AdPosition.Top);
 			AdRequest request = new AdRequest.Builder().Build();
 			
 			// Load the banner with the request.

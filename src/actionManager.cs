@@ -43,16 +43,15 @@ public class actionManager : Singleton<actionManager> {
 
 
 	/// <summary>
-	/// Despite the name, only the first action on the target is stopped.
+	/// Stops every action on the target.
 	/// </summary>
 	public static void stopAllActions(GameObject target) {
-		foreach (var act in Singleton<actionManager>.Instance.m_actions) {
+		foreach (var act in Singleton<actionManager>.Instance.m_actions.ToArray()) {
 			
 			if (target == act.getTarget()) {
                 
                 Singleton<actionManager>.Instance.StopCoroutine(act.c);
                 act.remove();
-                break;
 			}
 		}
 	}
