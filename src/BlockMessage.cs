@@ -63,7 +63,10 @@ public class BlockMessage {
 			schedule(time, online, () => core.view.createCell(online, true, true));
 		}
 		if (type == "call") {
-			schedule(time, CallPanel.backgroundInfo(time, path(file), path(image), index), () => {
+			// The call's entry stays while it rings, so that a restart restores a ringing call; the
+			// block's next show, when the call ends, clears it.
+			addBackground(CallPanel.backgroundInfo(time, path(file), path(image), index));
+			core.addCommand(time, () => {
 				NetworkConnection.Instance.LoadAudioClip(path(file), (AudioClip clip) => {
 					NetworkConnection.Instance.LoadTexture(path(image), (Texture2D texture) => {
 						core.view.call_panel.initAudioCall(clip, texture, index);
@@ -109,16 +112,21 @@ public class BlockMessage {
 		return CoreGameController.Instance.questPath(questId) + name;
 	}
 
-	/// <summary>
-	/// Keeps entry in progress["background_messages"] until the command runs at time.
-	/// </summary>
-	void schedule(DateTime time, Json entry, Action action) {
+	static void addBackground(Json entry) {
 		CoreGameController core = CoreGameController.Instance;
 		if (!core.progress.HasField("background_messages")) {
 			core.progress.AddField("background_messages", new Json());
 		}
 		core.progress["background_messages"].Add(entry);
 		core.saveProgress();
+	}
+
+	/// <summary>
+	/// Keeps entry in progress["background_messages"] until the command runs at time.
+	/// </summary>
+	void schedule(DateTime time, Json entry, Action action) {
+		CoreGameController core = CoreGameController.Instance;
+		addBackground(entry);
 		core.addCommand(time, () => {
 			Json all = core.progress["background_messages"];
 			Json left = new Json();

@@ -14,7 +14,7 @@ using Xunit;
 /// starts once; frames run at real time.
 /// </summary>
 public class Harness : IDisposable {
-	static string serverUrl;
+	protected static string serverUrl;
 	protected string dataDir = Path.Combine(Path.GetTempPath(), "chat-story-test-" + Guid.NewGuid().ToString("N"));
 
 	public Harness() {
@@ -76,6 +76,18 @@ public class Harness : IDisposable {
 		Run(() => Shows("Play intro video"));
 		Tap("Play intro video");
 		Run(() => Shows("Leave me alone."));
+	}
+
+	protected void ToCall() {
+		ToAnswers();
+		Tap("I can help you.");
+		Run(() => Shows("Incoming call"));
+	}
+
+	protected void ToLastAnswers() {
+		ToCall();
+		Tap("Decline");
+		Run(() => Shows("Open the door."));
 	}
 
 	public void Dispose() {

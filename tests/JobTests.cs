@@ -2,9 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using ChartboostSDK;
+using DL;
 using GoogleMobileAds.Api;
 using Soomla.Store;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -44,12 +46,158 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
+	public void Job03_AnswerShowsReplyWithDateNoticeThenNextBlock() {
+		ToAnswers();
+		Tap("I can help you.");
+		Run(() => Shows("\nI can help you.\n") && Shows("https://example.com/hotel"));
+		Assert.Contains(DateTime.Now.ToString("dd MMMM yyyy", new System.Globalization.CultureInfo("en-US")), screen);
+		Assert.DoesNotContain("Leave me alone.", screen);
+	}
+
+	[Fact]
+	public void Job04_DeadEndShowsLostThenReplayRestartsStory() {
+		ToAnswers();
+		Tap("Leave me alone.");
+		Run(() => Shows("Back to checkpoint") && Shows("Connection lost"));
+		Tap("Play again");
+		Run(() => Shows("Hi, who is this?") && !Shows("Connection lost"));
+	}
+
+	[Fact]
+	public void Job05_WinShowsNoticeThenReplayAndShare() {
+		ToLastAnswers();
+		Tap("Stay inside.");
+		Tap("No");
+		Run(() => Shows("Share") && Shows("You won!"));
+		Assert.Contains("Play again", screen);
+		Assert.Equal(Color.green, core.view.m_tableView.GetComponentsInChildren<SystemBox>()[^1].label.color);
+	}
+
+	[Fact]
+	public void Job06_LossGoesOfflineWithLostNoticeThenReplayAndCheckpoint() {
+		ToLastAnswers();
+		core.speed = 1;
+		Tap("Open the door.");
+		Tap("No");
+		Run(() => core.view.netStatus.text == "offline");
+		Run(() => Shows("Back to checkpoint") && Shows("Connection lost"));
+		Assert.Contains("Play again", screen);
+		string today = DateTime.Now.ToString("dd MMMM yyyy", new System.Globalization.CultureInfo("en-US"));
+		Assert.Single(screen.Split('\n'), line => line == today);
+	}
+
+	[Fact]
+	public void Job07_BackToCheckpointRebuildsChatAndItsAnswersReturn() {
+		ToLastAnswers();
+		Tap("Open the door.");
+		Tap("No");
+		Run(() => Shows("Back to checkpoint"));
+		Tap("Back to checkpoint");
+		Run(() => Shows("Stay inside."));
+		Assert.DoesNotContain("Nobody there", screen);
+		Assert.DoesNotContain("\nOpen the door.\n", screen);
+		Assert.Contains("Should I open it?", screen);
+	}
+
+	[Fact]
+	public void Job08_ReplayFromSettingsAfterConfirmStartsAgain() {
+		ToAnswers();
+		Tap("Settings");
+		Run(() => Shows("Play again"));
+		Tap("Play again");
+		Tap("No");
+		Assert.Contains("Leave me alone.", screen);
+		Tap("Play again");
+		Tap("Yes");
+		Run(() => Shows("Play intro video"));
+		Tap("Play intro video");
+		Run(() => Shows("Hi, who is this?"));
+		Assert.DoesNotContain("Leave me alone.", screen);
+	}
+
+	[Fact]
+	public void Job09_ResumeDrawsWhatArrivedAndSchedulesTheRest() {
+		Run(() => Shows("Play intro video"));
+		core.speed_offline = 0.25f;
+		Tap("Play intro video");
+		Run(() => Shows("Offline"));
+		Restart();
+		Run(() => Shows("Hi, who is this?"));
+		Assert.Single(screen.Split('\n'), line => line == "Hi, who is this?");
+		Assert.Contains("Offline", screen);
+		Assert.DoesNotContain("Still there?", screen);
+		Run(() => Shows("Leave me alone."));
+		Assert.Contains("Still there?", screen);
+	}
+
+	[Fact]
+	public void Job10_AcceptedCallPlaysVoiceThenTonesThenEndsAndStoryGoesOn() {
+		ToCall();
+		Assert.Contains("Incoming call", screen);
+		Assert.DoesNotContain("Should I open it?", screen);
+		Tap("Accept");
+		Assert.True(core.message_audiosource.isPlaying);
+		Assert.Contains("Hang up", screen);
+		Run(() => core.ui_audiosource.gudkiSound.volume > 0 && !core.message_audiosource.isPlaying);
+		Run(() => Shows("Call ended"));
+		Assert.DoesNotContain("Hang up", screen);
+		Run(() => Shows("Should I open it?"));
+	}
+
+	[Fact]
+	public void Job11_VoicePlaysPausesAndResumesHalfASecondAfterDrag() {
+		ToCall();
+		Tap("(picture play)");
+		Assert.True(core.message_audiosource.isPlaying);
+		Tap("(picture pause)");
+		Assert.False(core.message_audiosource.isPlaying);
+		ExtSlider slider = core.view.m_tableView.GetComponentInChildren<ExtSlider>();
+		slider.value = 0.5f;
+		slider.OnDrag(new PointerEventData());
+		Assert.Equal(0.5f, core.message_audiosource.time);
+		Wait(0.3);
+		Assert.False(core.message_audiosource.isPlaying);
+		Run(() => core.message_audiosource.isPlaying, 0.5);
+	}
+
+	[Fact]
+	public void Job12_PictureOpensFullScreenAndCloses() {
+		ToAnswers();
+		Wait(0.5);
+		Tap("(picture 2x2)");
+		Assert.Contains("(picture 4x4)", screen);
+		Tap("Close");
+		Assert.False(core.view.fullscreenImage.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void Job13_LinkOpensItsUrl() {
+		ToCall();
+		Tap("https://example.com/hotel");
+		Assert.Equal("https://example.com/hotel", Application.openedUrls[0]);
+	}
+
+	[Fact]
 	public void Job14_VideoCellPlaysItsFile() {
 		ToAnswers();
 		Tap("I can help you.");
 		Run(() => Shows("Play video"));
 		Tap("Play video");
 		Assert.Equal(dataDir + "/sample/clip.mp4", Handheld.playedMovies[1]);
+	}
+
+	[Fact]
+	public void Job15_SettingsShowTextsAndKeepSoundSwitch() {
+		ToAnswers();
+		Tap("Settings");
+		Run(() => Shows("Options"));
+		Assert.Contains("We are on social networks", screen);
+		Tap("switch_on");
+		Assert.Equal(0f, core.ambient_sound.GetComponent<AudioSource>().volume);
+		Assert.Equal(0f, core.ui_audiosource.btnSound.volume);
+		Tap("Close");
+		Assert.Contains("\"sound\":false", File.ReadAllText(dataDir + "/progress.json"));
+		Assert.DoesNotContain("Options", screen);
 	}
 
 	[Fact]
@@ -91,6 +239,32 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
+	public void Job18_ShareSupportSocialAndPolicyOpenTheirUrls() {
+		ToAnswers();
+		Tap("Settings");
+		Run(() => Shows("Options"));
+		foreach (string button in new[] { "Share", "Support", "Twitter", "Facebook", "VK", "YouTube", "Privacy policy" }) {
+			Tap(button);
+		}
+		Assert.Equal(new[] {
+			"mailto:?subject=A%20story%20you%20should%20play&body=I%20am%20playing%20Chat%20Story.%20Try%20it%20too%21",
+			"mailto:support@studio.example?subject=Support&body=", "https://twitter.com/Teldelix", "http://www.facebook.com/studiouser",
+			"https://vk.com/public100000000", "https://www.youtube.com/user/teldelix", "http://support.studio.example/privacy_policy/"
+		}, Application.openedUrls);
+	}
+
+	[Fact]
+	public void Job19_LeavingCheckpointAsksForRatingAndYesOpensStore() {
+		ToLastAnswers();
+		Tap("Stay inside.");
+		Assert.Contains("Do you like the game?", screen);
+		Tap("Yes");
+		Tap("Rate");
+		Assert.Equal("https://play.google.com/store/apps/details?id=com.teldelix.hotelsilence", Application.openedUrls[0]);
+		Assert.DoesNotContain("Please rate it", screen);
+	}
+
+	[Fact]
 	public void Job20_BannerWithStoryInterstitialEveryThreeMinutesNoBannerOverIntro() {
 		Run(() => Shows("Play intro video"));
 		Assert.Empty(BannerView.loaded);
@@ -104,6 +278,38 @@ public class JobTests : Harness {
 		Tap("Yes");
 		Run(() => Shows("Play intro video"));
 		Assert.False(BannerView.loaded[0].isShowing);
+	}
+
+	[Fact]
+	public void Job21_PauseSendsComingMessagesToDeviceAndResumeCancelsThem() {
+		Run(() => Shows("Play intro video"));
+		Tap("Play intro video");
+		EngineLoop.Pause(true);
+		Assert.Contains(LocalNotification.pending, n => n.text == "Hi, who is this?" && n.title == "Chat Story");
+		Assert.Contains(LocalNotification.pending, n => n.text == "New messages are waiting for your answer");
+		EngineLoop.Pause(false);
+		Assert.Empty(LocalNotification.pending);
+	}
+
+	[Fact]
+	public void Job22_AmbientVolumeKeptAcrossStarts() {
+		ToAnswers();
+		Tap("Settings");
+		Run(() => Shows("Options"));
+		Tap("switch_on");
+		Restart();
+		Wait(0.1);
+		Assert.Equal(0f, core.ambient_sound.GetComponent<AudioSource>().volume);
+	}
+
+	[Fact]
+	public void Job23_ConnectionFailureAlertTriesAgain() {
+		EngineLoop.Reset();
+		Scene.Build("http://127.0.0.1:1/TextQuest/", dataDir);
+		Run(() => Shows("No connection to the server"));
+		NetworkConnection.Instance.server_url = serverUrl;
+		Tap("Yes");
+		Run(() => Shows("Play intro video"));
 	}
 
 	[Fact]
@@ -140,5 +346,25 @@ public class JobTests : Harness {
 
 	static IAction later(Action action) {
 		return Sequence.create(new List<IAction> { DelayTime.create(0.05f), CallFunction.create(obj => action()) });
+	}
+
+	[Fact]
+	public void Job25_TableRecyclesRowsOutOfViewAndFollowsCellHeights() {
+		ToAnswers();
+		TableView table = core.view.m_tableView;
+		List<TableViewCell> first = new List<TableViewCell>(table.m_VisibleRows);
+		Tap("I can help you.");
+		Run(() => Shows("Decline"));
+		Tap("Decline");
+		RectTransform content = table.scroll.content;
+		Run(() => Shows("Open the door.") && content.sizeDelta.y == table.m_SummRowsHeights[^1] + 10);
+		Assert.Equal(80 + 10 + 10, table.m_RowsHeights[0]);
+		Assert.Equal(40 + 10, table.m_RowsHeights[1]);
+		Assert.DoesNotContain(table.m_VisibleRows, c => c.row == 0);
+		Assert.DoesNotContain("Hi, who is this?", screen);
+		table.scroll.normalizedPosition = new Vector2(0, 1);
+		Wait(0.05);
+		Assert.Contains(table.m_VisibleRows, c => c.row == 0 && first.Contains(c) && ((TextBox)c).text.text == "Hi, who is this?");
+		Assert.DoesNotContain("Should I open it?", screen);
 	}
 }

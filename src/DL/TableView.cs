@@ -243,6 +243,7 @@ namespace DL
 			m_refreshVisibleRows = false;
 			m_VisibleRowsRange = new Range (0, 0);
 			m_NumRows = 0;
+			m_defferedShowRows.Clear();
 
 			foreach (Transform trans in m_ReusableCellsNode) {
 				Destroy (trans.gameObject);

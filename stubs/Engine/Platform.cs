@@ -160,8 +160,10 @@ namespace UnityEngine {
 		}
 
 		public void Pause() {
-			paused = playing;
-			playing = false;
+			if (playing) {
+				playing = false;
+				paused = true;
+			}
 		}
 
 		public void UnPause() {
