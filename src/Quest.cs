@@ -337,6 +337,7 @@ public class Quest {
 									Debug.Log("CallPanel FROM SAVE");
 									CoreGameController.Instance.view.call_panel.loadFromBackground(state["data"]);
 								});
+								CoreGameController.Instance.addCommand(_t_end, CoreGameController.Instance.view.call_panel.hideFromBackground);
 							}
 							continue;
 						}

@@ -102,7 +102,9 @@ public class RuleTests : Harness {
 		ToCall();
 		string saved = File.ReadAllText(dataDir + "/progress.json");
 		Restart();
+		core.numSecondsForCall = 4;
 		Run(() => Shows("Incoming call"));
+		Run(() => !Shows("Incoming call") && Shows("Should I open it?"), 4);
 		EngineLoop.Reset();
 		File.WriteAllText(dataDir + "/progress.json", saved);
 		Restart();
