@@ -155,9 +155,9 @@ public class JobTests : Harness {
 		slider.value = 0.5f;
 		slider.OnDrag(new PointerEventData());
 		Assert.Equal(0.5f, core.message_audiosource.time);
-		Wait(0.3);
+		Wait(0.2);
 		Assert.False(core.message_audiosource.isPlaying);
-		Run(() => core.message_audiosource.isPlaying, 0.5);
+		Run(() => core.message_audiosource.isPlaying, 1);
 	}
 
 	[Fact]

@@ -308,7 +308,7 @@ namespace UnityEngine {
 		public Quaternion rotation = Quaternion.identity;
 		public Vector3 localScale = Vector3.one;
 
-		public Transform parent { get { return m_Parent; } set { SetParent(value); } }
+		public Transform parent { get { return m_Parent; } }
 
 		public void SetParent(Transform newParent) {
 			SetParent(newParent, true);
