@@ -168,6 +168,7 @@ public class CoreGameController : Singleton<CoreGameController> {
 
 	public void restartFromCheckpoint() {
 		removeAllCommands();
+		view.removeAllTriggerButtons();
 		current_quest.continueFromLastCheckpoint();
 	}
 
@@ -182,6 +183,7 @@ public class CoreGameController : Singleton<CoreGameController> {
 		if (itemId == "com.teldelix.hotelsilence.adfree") {
 			progress.SetField("ad_flag", false);
 			ad.hideAD();
+			ad.hideBanner();
 		} else if (itemId == "com.teldelix.hotelsilence.fast") {
 			progress.SetField("speed_mode_payed", true);
 		}

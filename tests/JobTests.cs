@@ -97,6 +97,8 @@ public class JobTests : Harness {
 		Assert.DoesNotContain("Nobody there", screen);
 		Assert.DoesNotContain("\nOpen the door.\n", screen);
 		Assert.Contains("Should I open it?", screen);
+		Assert.DoesNotContain("Back to checkpoint", screen);
+		Assert.DoesNotContain("Play again", screen);
 	}
 
 	[Fact]
@@ -231,6 +233,7 @@ public class JobTests : Harness {
 		Assert.False(core.progress["ad_flag"].b);
 		Assert.DoesNotContain("[ad banner]", screen);
 		Assert.DoesNotContain("Remove ads", screen);
+		Assert.False(BannerView.loaded[0].isShowing);
 		core.progress.SetField("ad_flag", true);
 		core.view.settings_panel.reload();
 		Tap("Restore purchases");
