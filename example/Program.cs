@@ -1,6 +1,6 @@
 // The host's part: runs the scene's frames at real time, prints the screen after a frame that
-// changed it, and takes typed input: a number taps that button, p and r pause and resume the app,
-// "d N V" drags slider N to V.
+// changed it, and takes typed input: a number taps that button, p and r pause and resume the app
+// (no frames run while it is paused), "d N V" drags slider N to V.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -12,6 +12,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 public static class Program {
+	static bool paused;
+
 	public static void Main(string[] args) {
 		if (args.Length < 1) {
 			Console.WriteLine("usage: Example SERVER_URL [DATA_DIR]");
@@ -34,7 +36,9 @@ public static class Program {
 		string shown = null;
 		while (true) {
 			double now = clock.Elapsed.TotalSeconds;
-			EngineLoop.Frame((float)(now - last));
+			if (!paused) {
+				EngineLoop.Frame((float)(now - last));
+			}
 			last = now;
 			List<Button> buttons = new List<Button>();
 			List<Slider> sliders = new List<Slider>();
@@ -59,7 +63,8 @@ public static class Program {
 	static void take(string[] words, List<Button> buttons, List<Slider> sliders) {
 		int n;
 		if (words[0] == "p" || words[0] == "r") {
-			EngineLoop.Pause(words[0] == "p");
+			paused = words[0] == "p";
+			EngineLoop.Pause(paused);
 		} else if (words[0] == "d" && words.Length == 3) {
 			Slider slider = sliders[int.Parse(words[1]) - 1];
 			slider.value = float.Parse(words[2], System.Globalization.CultureInfo.InvariantCulture);
