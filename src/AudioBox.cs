@@ -15,6 +15,7 @@ public class AudioBox : TableViewCell
     private float timeToPlay;
     private bool isPlay;
     private AudioClip audioClip;
+    private Json loadingData;
 
     void Start ()
     {
@@ -38,8 +39,15 @@ public class AudioBox : TableViewCell
             }
         }
 
+        // Another cell's play swapped the shared source's clip, so this cell shows as stopped.
+        if (isPlay && CoreGameController.Instance.message_audiosource.clip != audioClip)
+        {
+            isPlay = false;
+            button.image.sprite = CoreGameController.Instance.view.playImage.sprite;
+        }
+
         // Checking isPlaying as well stops the slider being pulled back to the source's time while
-        // it is paused or playing another cell's clip.
+        // it is paused.
         if (isPlay && CoreGameController.Instance.message_audiosource.isPlaying)
         {
             slider.value = CoreGameController.Instance.message_audiosource.time;
@@ -72,10 +80,15 @@ public class AudioBox : TableViewCell
     {
         timeText.text = data["time_text"].str;
         timeAudioText.text = audioTimeStr(0);
+        audioClip = null;
 
+        loadingData = data;
         NetworkConnection.Instance.LoadAudioClip(data["audio_path"].str,
             (AudioClip clip) =>
             {
+                // A reused cell ignores a load that was started for its previous message.
+                if (loadingData != data)
+                    return;
                 this.audioClip = clip;
                 this.slider.minValue = 0;
                 this.slider.maxValue = clip.length;
@@ -112,10 +125,16 @@ public class AudioBox : TableViewCell
 
     public void sliderCallback()
     {
+        if (audioClip == null)
+            return;
         // The 0.5 second delay is counted down in Update, which then unpauses and sets isPlay.
         timeToPlay = 0.5f;
         isPlay = false;
         button.image.sprite = CoreGameController.Instance.view.pauseImage.sprite;   
+        // The shared source may hold another cell's clip or none, so this cell's clip is put in
+        // and started, then paused for the seek.
+        CoreGameController.Instance.message_audiosource.clip = this.audioClip;
+        CoreGameController.Instance.message_audiosource.Play();
         CoreGameController.Instance.message_audiosource.Pause();
         // Capped 0.1 seconds short of the clip length so a drag to the end still seeks inside the
         // clip.

@@ -9,6 +9,7 @@ public class ImageBox : TableViewCell
 {
     public Image imageButton;
     private Sprite fullscreenSprite;
+    private Json loadingData;
     public Text timeText;
 
     void Start ()
@@ -37,10 +38,14 @@ public class ImageBox : TableViewCell
         fullscreenSprite = null;
         imageButton.sprite = null;
         imageButton.color = Color.black;
+        loadingData = data;
 
+        // A reused cell ignores loads that were started for its previous message.
         NetworkConnection.Instance.LoadTexture(data["preview_texture_path"].str,
             (Texture2D tex2dPrev) =>
             {
+                if (loadingData != data)
+                    return;
                 imageButton.sprite = Sprite.Create(tex2dPrev, new Rect(0, 0, tex2dPrev.width, tex2dPrev.height), new Vector2(0.5f, 0.5f), 150.0f);
                 imageButton.color = Color.white;
 
@@ -49,6 +54,8 @@ public class ImageBox : TableViewCell
                 NetworkConnection.Instance.LoadTexture(data["main_texture_path"].str,
                     (Texture2D tex2d) =>
                     {
+                        if (loadingData != data)
+                            return;
                         fullscreenSprite = Sprite.Create(tex2d, new Rect(0, 0, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f), 150.0f);
                     });
             });

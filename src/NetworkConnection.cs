@@ -57,6 +57,8 @@ public class NetworkConnection : Singleton<NetworkConnection>
 			form.AddField("request_type", "quests_list");
 
 		numQuestsForLoad = 0;
+		// Each quest directory is deleted and fetched again, so no earlier download counts.
+		downloadedFiles.Clear();
 		complitionHandler = completion;
 			
 		NetRequest myReq = new NetRequest(server_url + "mainScript.php",form);
@@ -143,7 +145,14 @@ public class NetworkConnection : Singleton<NetworkConnection>
         {
 			yield return null;
 		}
+		if (www.error != null)
+		{
+			www.Dispose();
+			CoreGameController.Instance.view.openAlertPanel(CoreGameController.Instance.texts["alert_connection"].str, CoreGameController.Instance.startConnection );
+			yield break;
+		}
 		File.WriteAllBytes(saveTo, www.bytes);
+		www.Dispose();
 		if(complition != null) complition(data);
 	}
 
@@ -211,6 +220,7 @@ public class NetworkConnection : Singleton<NetworkConnection>
 				else
 				{
 					if(onSuccess != null) onSuccess(request.client);
+					request.client.Dispose();
 				}
 				break;
 			}

@@ -52,7 +52,7 @@ public class NotificationManager : Singleton<NotificationManager>
 					if(notif.timeout == 0){
 						LocalNotification.SendNotification(notif.id, (long)seconds.TotalSeconds, CoreGameController.Instance.texts["game_name"].str, notif.text, Color.black, true, true, true, "app_icon", LocalNotification.NotificationExecuteMode.Inexact);
 					}else{
-						LocalNotification.SendRepeatingNotification(notif.id, notif.timeout, notif.timeout, CoreGameController.Instance.texts["game_name"].str, notif.text, Color.black, true, true, true, "app_icon");
+						LocalNotification.SendRepeatingNotification(notif.id, (long)seconds.TotalSeconds, notif.timeout, CoreGameController.Instance.texts["game_name"].str, notif.text, Color.black, true, true, true, "app_icon");
 					}
 				}
 			}

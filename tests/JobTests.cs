@@ -1,6 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using ChartboostSDK;
 using DL;
 using GoogleMobileAds.Api;
@@ -91,9 +96,12 @@ public class JobTests : Harness {
 		ToLastAnswers();
 		Tap("Open the door.");
 		Tap("No");
-		Run(() => Shows("Back to checkpoint"));
+		TableView table = core.view.m_tableView;
+		RectTransform content = table.scroll.content;
+		Run(() => Shows("Back to checkpoint") && content.sizeDelta.y < table.m_SummRowsHeights[^1] + 10);
 		Tap("Back to checkpoint");
 		Run(() => Shows("Stay inside."));
+		Assert.True(content.sizeDelta.y <= table.m_SummRowsHeights[^1] + 10, "the growth from before went on");
 		Assert.DoesNotContain("Nobody there", screen);
 		Assert.DoesNotContain("\nOpen the door.\n", screen);
 		Assert.Contains("Should I open it?", screen);
@@ -148,18 +156,26 @@ public class JobTests : Harness {
 
 	[Fact]
 	public void Job11_VoicePlaysPausesAndResumesHalfASecondAfterDrag() {
+		EngineLoop.Reset();
+		Scene.Build(failingFirst("voice.wav"), dataDir);
 		ToCall();
-		Tap("(picture play)");
-		Assert.True(core.message_audiosource.isPlaying);
-		Tap("(picture pause)");
-		Assert.False(core.message_audiosource.isPlaying);
 		ExtSlider slider = core.view.m_tableView.GetComponentInChildren<ExtSlider>();
+		slider.value = 0.5f;
+		slider.OnDrag(new PointerEventData());
+		Restart();
+		Run(() => Shows("(picture play)"));
+		Wait(0.3);
+		slider = core.view.m_tableView.GetComponentInChildren<ExtSlider>();
 		slider.value = 0.5f;
 		slider.OnDrag(new PointerEventData());
 		Assert.Equal(0.5f, core.message_audiosource.time);
 		Wait(0.2);
 		Assert.False(core.message_audiosource.isPlaying);
 		Run(() => core.message_audiosource.isPlaying, 1);
+		Tap("(picture pause)");
+		Assert.False(core.message_audiosource.isPlaying);
+		Tap("(picture play)");
+		Assert.True(core.message_audiosource.isPlaying);
 	}
 
 	[Fact]
@@ -313,6 +329,50 @@ public class JobTests : Harness {
 		NetworkConnection.Instance.server_url = serverUrl;
 		Tap("Yes");
 		Run(() => Shows("Play intro video"));
+
+		EngineLoop.Reset();
+		Scene.Build(failingFirst("text.json"), dataDir);
+		Run(() => Shows("No connection to the server"));
+		Tap("Yes");
+		Run(() => Shows("Play intro video"));
+	}
+
+	/// <summary>
+	/// Passes requests on to the quest server stand-in from a port of its own, with the urls in its
+	/// texts moved to that port, and answers the first request for file with 404.
+	/// </summary>
+	static string failingFirst(string file) {
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string host = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		string serverHost = new Uri(serverUrl).GetLeftPart(UriPartial.Authority);
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add(host + "/");
+		listener.Start();
+		bool failed = false;
+		new Thread(() => {
+			HttpClient client = new HttpClient();
+			while (true) {
+				HttpListenerContext context = listener.GetContext();
+				string url = serverHost + context.Request.Url.PathAndQuery;
+				byte[] body = new byte[0];
+				if (url.EndsWith(file) && !failed) {
+					failed = true;
+					context.Response.StatusCode = 404;
+				} else {
+					HttpResponseMessage answer = context.Request.HttpMethod == "POST"
+						? client.PostAsync(url, new StreamContent(context.Request.InputStream)).Result : client.GetAsync(url).Result;
+					body = answer.Content.ReadAsByteArrayAsync().Result;
+					if (answer.Content.Headers.ContentType.MediaType == "application/json") {
+						body = Encoding.UTF8.GetBytes(Encoding.UTF8.GetString(body).Replace(serverHost, host));
+					}
+				}
+				context.Response.OutputStream.Write(body, 0, body.Length);
+				context.Response.Close();
+			}
+		}) { IsBackground = true }.Start();
+		return host + "/TextQuest/";
 	}
 
 	[Fact]

@@ -153,6 +153,10 @@ namespace DL
 					} else {
 						m_ScrollRect.content.sizeDelta = new Vector2 (m_ScrollRect.content.sizeDelta.x, newheight);
 					}
+				} else if (m_IsDeferred && c == null) {
+					// Content already tall enough: with no growth to wait for, the deferred rows
+					// show at once (the coroutine ends without yielding).
+					StartCoroutine (changeBottomHeight (m_ScrollRect.content.sizeDelta.y));
 				}
 							
 				// Recomputes the visible range for the new sizes.
@@ -233,6 +237,10 @@ namespace DL
 		/// </summary>
 		public void clear(){
 
+			if (c != null) {
+				StopCoroutine (c);
+				c = null;
+			}
 
 			m_ReusableCells.Clear();
 			m_VisibleRows.Clear();
