@@ -25,11 +25,12 @@ public class Harness : IDisposable {
 	}
 
 	/// <summary>
-	/// Starts the game again on the same data folder.
+	/// Starts the game again on the same data folder, on the quest server stand-in unless a url is
+	/// given.
 	/// </summary>
-	protected void Restart() {
+	protected void Restart(string url = null) {
 		EngineLoop.Reset();
-		Scene.Build(serverUrl, dataDir);
+		Scene.Build(url ?? serverUrl, dataDir);
 	}
 
 	protected CoreGameController core { get { return CoreGameController.Instance; } }

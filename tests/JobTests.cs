@@ -156,8 +156,7 @@ public class JobTests : Harness {
 
 	[Fact]
 	public void Job11_VoicePlaysPausesAndResumesHalfASecondAfterDrag() {
-		EngineLoop.Reset();
-		Scene.Build(failingFirst("voice.wav"), dataDir);
+		Restart(failingFirst("voice.wav"));
 		ToCall();
 		ExtSlider slider = core.view.m_tableView.GetComponentInChildren<ExtSlider>();
 		slider.value = 0.5f;
@@ -323,15 +322,13 @@ public class JobTests : Harness {
 
 	[Fact]
 	public void Job23_ConnectionFailureAlertTriesAgain() {
-		EngineLoop.Reset();
-		Scene.Build("http://127.0.0.1:1/TextQuest/", dataDir);
+		Restart("http://127.0.0.1:1/TextQuest/");
 		Run(() => Shows("No connection to the server"));
 		NetworkConnection.Instance.server_url = serverUrl;
 		Tap("Yes");
 		Run(() => Shows("Play intro video"));
 
-		EngineLoop.Reset();
-		Scene.Build(failingFirst("text.json"), dataDir);
+		Restart(failingFirst("text.json"));
 		Run(() => Shows("No connection to the server"));
 		Tap("Yes");
 		Run(() => Shows("Play intro video"));
