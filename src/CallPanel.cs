@@ -59,8 +59,7 @@ public class CallPanel : MonoBehaviour
 		this.gameObject.SetActive(true);
 		start_gudok = false;
 		audio_clip = clip;
-		Sprite tmp = Sprite.Create(tex2d, new Rect(0f, 0f, (float)tex2d.width, (float)tex2d.height), new Vector2(0.5f, 0.5f), 150.0f);
-		image.sprite =  tmp;
+		image.sprite = Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f), 150.0f);
 		image.preserveAspect = true;
 		CoreGameController.Instance.ui_audiosource.playCall();
 	}
@@ -87,8 +86,7 @@ public class CallPanel : MonoBehaviour
 					this.gameObject.SetActive(true);
 					start_gudok = false;
 					audio_clip = clip;
-					Sprite tmp = Sprite.Create(tex2d, new Rect(0f, 0f, (float)tex2d.width, (float)tex2d.height), new Vector2(0.5f, 0.5f), 150.0f);
-					image.sprite =  tmp;
+					image.sprite = Sprite.Create(tex2d, new Rect(0f, 0f, tex2d.width, tex2d.height), new Vector2(0.5f, 0.5f), 150.0f);
 					image.preserveAspect = true;
 					CoreGameController.Instance.ui_audiosource.playCall();
 				});

@@ -104,7 +104,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			TextBox tb = tableView.GetReusableCell(data["type"].str) as TextBox;
 
 			if (null == tb) {
-				tb = GameObject.Instantiate(textBoxPrefab) as TextBox;
+				tb = GameObject.Instantiate(textBoxPrefab);
 				tb.reusableIdentifier = data["type"].str;
 			}
 			tb.initFromData(data);
@@ -115,7 +115,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			TextBox tb = tableView.GetReusableCell(data["type"].str) as TextBox;
 			
 			if (null == tb) {
-				tb = GameObject.Instantiate(playerTextBoxPrefab) as TextBox;
+				tb = GameObject.Instantiate(playerTextBoxPrefab);
 				tb.reusableIdentifier = data["type"].str;
 			}
 			tb.initFromData(data);
@@ -126,7 +126,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			SystemBox sB = tableView.GetReusableCell(data["type"].str) as SystemBox;
 			
 			if (null == sB) {
-				sB = GameObject.Instantiate(systemBoxPrefab) as SystemBox;
+				sB = GameObject.Instantiate(systemBoxPrefab);
 				sB.reusableIdentifier = data["type"].str;
 			}
 			sB.initFromData(data);
@@ -137,7 +137,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			AudioBox sB = tableView.GetReusableCell(data["type"].str) as AudioBox;
 			
 			if (null == sB) {
-				sB = GameObject.Instantiate(audioBoxPrefab) as AudioBox;
+				sB = GameObject.Instantiate(audioBoxPrefab);
 				sB.reusableIdentifier = data["type"].str;
 			}
 			sB.initFromData(data);
@@ -148,7 +148,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			ImageBox ib = tableView.GetReusableCell(data["type"].str) as ImageBox;
 			
 			if (null == ib) {
-				ib = GameObject.Instantiate(imageBoxPrefab) as ImageBox;
+				ib = GameObject.Instantiate(imageBoxPrefab);
 				ib.reusableIdentifier = data["type"].str;
 			}
 			ib.initFromData(data);
@@ -159,7 +159,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			UrlBox ub = tableView.GetReusableCell(data["type"].str) as UrlBox;
 			
 			if (null == ub) {
-				ub = GameObject.Instantiate(urlBoxPrefab) as UrlBox;
+				ub = GameObject.Instantiate(urlBoxPrefab);
 				ub.reusableIdentifier = data["type"].str;
 			}
 			ub.initFromData(data);
@@ -170,7 +170,7 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			VideoBox vb = tableView.GetReusableCell(data["type"].str) as VideoBox;
 			
 			if (null == vb) {
-				vb = GameObject.Instantiate(videoBoxPrefab) as VideoBox;
+				vb = GameObject.Instantiate(videoBoxPrefab);
 				vb.reusableIdentifier = data["type"].str;
 			}
 			vb.initFromData(data);

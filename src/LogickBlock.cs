@@ -31,13 +31,11 @@ using System;
 			triggers = new List<Trigger> ();
 			Json messageJsons = data["messages"];
 			for (int i = 0; i < messageJsons.Count; ++i) {
-				BlockMessage tmp = new BlockMessage (messageJsons [i], questId, block_id, i);
-				messages.Add (tmp);
+				messages.Add (new BlockMessage (messageJsons [i], questId, block_id, i));
 			}
 			Json triggerJsons = data["triggers"];
 			for (int i = 0; i < triggerJsons.Count; ++i) {
-				Trigger tmp = new Trigger (triggerJsons[i], block_id);
-				triggers.Add (tmp);
+				triggers.Add (new Trigger (triggerJsons[i], block_id));
 			}
 		}
 

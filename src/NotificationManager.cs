@@ -45,8 +45,7 @@ public class NotificationManager : Singleton<NotificationManager>
 			DateTime now = DateTime.Now;
 			for(int i = 0; i<notifications.Count;i++){
 				var notif = notifications[i];
-				int x = DateTime.Compare(notif.fireDate, now); 
-				if(x > 0){
+				if(DateTime.Compare(notif.fireDate, now) > 0){
 					sendedNotifications.Add(notif.id);
 					TimeSpan seconds = notif.fireDate.Subtract(now);
 					if(notif.timeout == 0){

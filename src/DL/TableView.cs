@@ -399,7 +399,7 @@ namespace DL
 				);
 
 				if (cell == null) {
-					cell = (TableViewCell)sourceData.GetCellForRowInTableView (this, row);
+					cell = sourceData.GetCellForRowInTableView (this, row);
 					cell.rowNumber = row;
 					cell.tableView = this;
 					cell.transform.SetParent (m_ScrollRect.content, false);
@@ -482,7 +482,7 @@ namespace DL
 					
 					);
 				if (cell == null) {
-					cell = (TableViewCell)sourceData.GetCellForRowInTableView (this, row);
+					cell = sourceData.GetCellForRowInTableView (this, row);
 					cell.rowNumber = row;
 					cell.tableView = this;
 					cell.transform.SetParent (m_ScrollRect.content, false);
