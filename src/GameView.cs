@@ -134,15 +134,15 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 			return sB;
 		}
 		else if (data["type"].str == "AudioBox") {
-			AudioBox sB = tableView.GetReusableCell(data["type"].str) as AudioBox;
+			AudioBox ab = tableView.GetReusableCell(data["type"].str) as AudioBox;
 			
-			if (null == sB) {
-				sB = GameObject.Instantiate(audioBoxPrefab);
-				sB.reusableIdentifier = data["type"].str;
+			if (null == ab) {
+				ab = GameObject.Instantiate(audioBoxPrefab);
+				ab.reusableIdentifier = data["type"].str;
 			}
-			sB.initFromData(data);
+			ab.initFromData(data);
 			
-			return sB;
+			return ab;
 		}
 		else if (data["type"].str == "ImageBox") {
 			ImageBox ib = tableView.GetReusableCell(data["type"].str) as ImageBox;
@@ -192,8 +192,8 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 	public void createCell(Json data, bool needSave, bool isDeferred) {
 		// The table returns the new row index, which keys the data map; a duplicate index would
 		// make Add throw.
-		var isScrolling = m_tableView.createRow(isDeferred);
-		m_RowsData.Add(isScrolling,data);
+		int row = m_tableView.createRow(isDeferred);
+		m_RowsData.Add(row,data);
 		// Only saved messages are appended to quest progress and announced with a sound; replayed
 		// or system rows pass false.
 		if (needSave) {
@@ -355,8 +355,8 @@ public class GameView : MonoBehaviour, ITableSourceHandler {
 	/// Stores the callback for startVideo; the ad banner, ambient sound and calls are stopped
 	/// first.
 	/// </summary>
-	public void showVideoScreen(Action complitiin){
-		videoComplition = complitiin;
+	public void showVideoScreen(Action complition){
+		videoComplition = complition;
 
 		Singleton<CoreGameController>.Instance.ad.hideBanner();
 		Singleton<CoreGameController>.Instance.ambient_sound.Stop ();

@@ -282,8 +282,8 @@ public class Quest {
 					}
 				}
 
-				DateTime currenTime = CoreGameController.Instance.currentServerTime;
-				DateTime _t = currenTime;
+				DateTime currentTime = CoreGameController.Instance.currentServerTime;
+				DateTime time = currentTime;
 
 				if(CoreGameController.Instance.progress.HasField("background_messages")) {
 					Json data = CoreGameController.Instance.progress["background_messages"];
@@ -296,14 +296,14 @@ public class Quest {
 						Json state = data[i];
 						// Times are stored as file-time strings, and a non-numeric value throws
 						// here. Past entries are drawn at once, future ones are scheduled.
-						_t = DateTime.FromFileTime(Int64.Parse(state["time"].str));
-						int _cmp = DateTime.Compare(_t,currenTime);
+						time = DateTime.FromFileTime(Int64.Parse(state["time"].str));
+						int cmp = DateTime.Compare(time,currentTime);
 
 						if(state["type"].str == "SystemBox") {
-							if(_cmp <= 0) {
+							if(cmp <= 0) {
 								CoreGameController.Instance.view.createCell(state,false,false);
 							} else {
-								CoreGameController.Instance.addCommand(_t, () => {
+								CoreGameController.Instance.addCommand(time, () => {
 									CoreGameController.Instance.view.createCell(state,true, true);
 								});
 							}
@@ -314,8 +314,8 @@ public class Quest {
 						if(state["type"].str == "showWriteLine") {
 							// A past showWriteLine is ignored because the write line is hidden
 							// below anyway.
-							if(_cmp > 0) {
-								CoreGameController.Instance.addCommand(_t, () => {
+							if(cmp > 0) {
+								CoreGameController.Instance.addCommand(time, () => {
 									CoreGameController.Instance.view.showWriteLine();
 								});
 							}
@@ -328,26 +328,26 @@ public class Quest {
 							// seconds per call, a call at 12:00:00 is restored at 12:00:20 but
 							// dropped at 12:00:40. It is scheduled at its start time even when
 							// that is already past.
-							DateTime _t_end = _t.AddSeconds(CoreGameController.Instance.numSecondsForCall);
-							int _cmp_end = DateTime.Compare(_t_end,currenTime);
+							DateTime endTime = time.AddSeconds(CoreGameController.Instance.numSecondsForCall);
+							int cmpEnd = DateTime.Compare(endTime,currentTime);
 
-							if (_cmp_end > 0) {
+							if (cmpEnd > 0) {
 								Debug.Log("CallPanel");
-								CoreGameController.Instance.addCommand(_t, () => {
+								CoreGameController.Instance.addCommand(time, () => {
 									Debug.Log("CallPanel FROM SAVE");
 									CoreGameController.Instance.view.call_panel.loadFromBackground(state["data"]);
 								});
-								CoreGameController.Instance.addCommand(_t_end, CoreGameController.Instance.view.call_panel.hideFromBackground);
+								CoreGameController.Instance.addCommand(endTime, CoreGameController.Instance.view.call_panel.hideFromBackground);
 							}
 							continue;
 						}
 
 						// Any other type: past entries are drawn with both flags false, future
 						// ones hide the write line and are drawn with both flags true.
-						if(_cmp <= 0) {
+						if(cmp <= 0) {
 							CoreGameController.Instance.view.createCell(state,false, false);
 						} else {
-							CoreGameController.Instance.addCommand(_t, () => {
+							CoreGameController.Instance.addCommand(time, () => {
 								CoreGameController.Instance.view.hideWriteLine();
 								CoreGameController.Instance.view.createCell(state,true, true);
 							});
@@ -370,7 +370,7 @@ public class Quest {
 					CoreGameController.Instance.ui_audiosource.setVolume ();
 					// The block resumes from the time of the last background message, or from
 					// current server time if there were none.
-					last_block_id = tmpBlock.load (_t);
+					last_block_id = tmpBlock.load (time);
 				}
 
 			} else {
