@@ -20,7 +20,7 @@ using Xunit;
 /// </summary>
 public class JobTests : Harness {
 	[Fact]
-	public void Job01_StartShowsSplashThenIntroVideoThenStory() {
+	public void StartShowsSplashThenIntroVideoThenStory() {
 		Assert.Contains("(picture 2048x1152_en)", screen);
 		Run(() => Shows("Play intro video"));
 		Assert.True(File.Exists(dataDir + "/sample/text.json"));
@@ -32,7 +32,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job02_StoryShowsWriteLineOfflinePeriodAndEveryCellThenAnswers() {
+	public void StoryShowsWriteLineOfflinePeriodAndEveryCellThenAnswers() {
 		Run(() => Shows("Play intro video"));
 		Tap("Play intro video");
 		Run(() => core.view.writeLineText.gameObject.activeSelf);
@@ -51,7 +51,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job03_AnswerShowsReplyWithDateNoticeThenNextBlock() {
+	public void AnswerShowsReplyWithDateNoticeThenNextBlock() {
 		ToAnswers();
 		Tap("I can help you.");
 		Run(() => Shows("\nI can help you.\n") && Shows("https://example.com/hotel"));
@@ -60,7 +60,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job04_DeadEndShowsLostThenReplayRestartsStory() {
+	public void DeadEndShowsLostThenReplayRestartsStory() {
 		ToAnswers();
 		Tap("Leave me alone.");
 		Run(() => Shows("Back to checkpoint") && Shows("Connection lost"));
@@ -69,7 +69,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job05_WinShowsNoticeThenReplayAndShare() {
+	public void WinShowsNoticeThenReplayAndShare() {
 		ToLastAnswers();
 		Tap("Stay inside.");
 		Tap("No");
@@ -79,7 +79,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job06_LossGoesOfflineWithLostNoticeThenReplayAndCheckpoint() {
+	public void LossGoesOfflineWithLostNoticeThenReplayAndCheckpoint() {
 		ToLastAnswers();
 		core.speed = 1;
 		Tap("Open the door.");
@@ -92,7 +92,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job07_BackToCheckpointRebuildsChatAndItsAnswersReturn() {
+	public void BackToCheckpointRebuildsChatAndItsAnswersReturn() {
 		ToLastAnswers();
 		Tap("Open the door.");
 		Tap("No");
@@ -110,7 +110,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job08_ReplayFromSettingsAfterConfirmStartsAgain() {
+	public void ReplayFromSettingsAfterConfirmStartsAgain() {
 		ToAnswers();
 		Tap("Settings");
 		Run(() => Shows("Play again"));
@@ -126,7 +126,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job09_ResumeDrawsWhatArrivedAndSchedulesTheRest() {
+	public void ResumeDrawsWhatArrivedAndSchedulesTheRest() {
 		Run(() => Shows("Play intro video"));
 		core.speed_offline = 0.25f;
 		Tap("Play intro video");
@@ -141,7 +141,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job10_AcceptedCallPlaysVoiceThenTonesThenEndsAndStoryGoesOn() {
+	public void AcceptedCallPlaysVoiceThenTonesThenEndsAndStoryGoesOn() {
 		ToCall();
 		Assert.Contains("Incoming call", screen);
 		Assert.DoesNotContain("Should I open it?", screen);
@@ -155,7 +155,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job11_VoicePlaysPausesAndResumesHalfASecondAfterDrag() {
+	public void VoicePlaysPausesAndResumesHalfASecondAfterDrag() {
 		Restart(failingFirst("voice.wav"));
 		ToCall();
 		ExtSlider slider = core.view.m_tableView.GetComponentInChildren<ExtSlider>();
@@ -178,7 +178,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job12_PictureOpensFullScreenAndCloses() {
+	public void PictureOpensFullScreenAndCloses() {
 		ToAnswers();
 		Wait(0.5);
 		Tap("(picture 2x2)");
@@ -188,14 +188,14 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job13_LinkOpensItsUrl() {
+	public void LinkOpensItsUrl() {
 		ToCall();
 		Tap("https://example.com/hotel");
 		Assert.Equal("https://example.com/hotel", Application.openedUrls[0]);
 	}
 
 	[Fact]
-	public void Job14_VideoCellPlaysItsFile() {
+	public void VideoCellPlaysItsFile() {
 		ToAnswers();
 		Tap("I can help you.");
 		Run(() => Shows("Play video"));
@@ -204,7 +204,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job15_SettingsShowTextsAndKeepSoundSwitch() {
+	public void SettingsShowTextsAndKeepSoundSwitch() {
 		ToAnswers();
 		Tap("Settings");
 		Run(() => Shows("Options"));
@@ -218,7 +218,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job16_SpeedModeOnlyWhenPaidThenSkipsOfflineWait() {
+	public void SpeedModeOnlyWhenPaidThenSkipsOfflineWait() {
 		Run(() => Shows("Play intro video"));
 		core.speed_offline = 1000;
 		Tap("Play intro video");
@@ -236,7 +236,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job17_RemoveAdsOnlyWhenPaidAndRestoreReportsIt() {
+	public void RemoveAdsOnlyWhenPaidAndRestoreReportsIt() {
 		ToAnswers();
 		Tap("Settings");
 		Run(() => Shows("Remove ads"));
@@ -257,7 +257,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job18_ShareSupportSocialAndPolicyOpenTheirUrls() {
+	public void ShareSupportSocialAndPolicyOpenTheirUrls() {
 		ToAnswers();
 		Tap("Settings");
 		Run(() => Shows("Options"));
@@ -272,7 +272,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job19_LeavingCheckpointAsksForRatingAndYesOpensStore() {
+	public void LeavingCheckpointAsksForRatingAndYesOpensStore() {
 		ToLastAnswers();
 		Tap("Stay inside.");
 		Assert.Contains("Do you like the game?", screen);
@@ -283,7 +283,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job20_BannerWithStoryInterstitialEveryThreeMinutesNoBannerOverIntro() {
+	public void BannerWithStoryInterstitialEveryThreeMinutesNoBannerOverIntro() {
 		Run(() => Shows("Play intro video"));
 		Assert.Empty(BannerView.loaded);
 		Tap("Play intro video");
@@ -299,7 +299,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job21_PauseSendsComingMessagesToDeviceAndResumeCancelsThem() {
+	public void PauseSendsComingMessagesToDeviceAndResumeCancelsThem() {
 		Run(() => Shows("Play intro video"));
 		Tap("Play intro video");
 		EngineLoop.Pause(true);
@@ -310,7 +310,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job22_AmbientVolumeKeptAcrossStarts() {
+	public void AmbientVolumeKeptAcrossStarts() {
 		ToAnswers();
 		Tap("Settings");
 		Run(() => Shows("Options"));
@@ -321,7 +321,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job23_ConnectionFailureAlertTriesAgain() {
+	public void ConnectionFailureAlertTriesAgain() {
 		Restart("http://127.0.0.1:1/TextQuest/");
 		Run(() => Shows("No connection to the server"));
 		NetworkConnection.Instance.server_url = serverUrl;
@@ -373,7 +373,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job24_ActionsRunInOrderAndStop() {
+	public void ActionsRunInOrderAndStop() {
 		GameObject actor = new GameObject("Actor");
 		actor.AddComponent<Renderer>();
 		Image image = actor.AddComponent<Image>();
@@ -409,7 +409,7 @@ public class JobTests : Harness {
 	}
 
 	[Fact]
-	public void Job25_TableRecyclesRowsOutOfViewAndFollowsCellHeights() {
+	public void TableRecyclesRowsOutOfViewAndFollowsCellHeights() {
 		ToAnswers();
 		TableView table = core.view.m_tableView;
 		List<TableViewCell> first = new List<TableViewCell>(table.m_VisibleRows);
